@@ -814,7 +814,7 @@ class Program : WrpListener
             // デバイス変更イベントを受けるハンドラを登録
             enumerator.RegisterEndpointNotificationCallback(
 
-                new DeviceNotificationHandler(
+                new AudioDeviceWatcher(
                     onDeviceEvent,
                     waveInFallback ? "sysdefault" : inputDeviceId,
                     actualMicId,
@@ -1236,7 +1236,7 @@ class Program : WrpListener
                         {
                             var defForId = enumerator.GetDefaultAudioEndpoint(DataFlow.Capture, Role.Console);
                             // The fallback records the current default device ID, which
-                            // DeviceNotificationHandler receives as the mic in use. If the lookup
+                            // AudioDeviceWatcher receives as the mic in use. If the lookup
                             // fails, the marker "wavein-default" is stored instead.
                             actualMicId = defForId.ID;
                             isMicResolvedDeviceExternal = IsExternalDevice(defForId);

@@ -397,7 +397,7 @@ internal sealed class DualAudioRecorder : IDisposable
             {
                 AppLog.Info($"[AUDIO] {p.WaveFormat.Channels}chソースをモノラルへダウンミックスします");
             }
-            p = new MonoDownmixProvider(p);
+            p = new MultiChannelToMonoSampleProvider(p);
         }
 
         // 16k / float32

@@ -61,7 +61,7 @@ internal sealed class JalbevioVoiceRecognizer : IDisposable, IXCWrapperListener
         }
 
         // Streaming mode must be set before FeedDataResume is called in StartFeeding.
-        _xc.SetMode(XCWrapper.MODE.ModeInputStreaming);
+        _xc.SetMode(XCWrapper.MODE.Recognition);
         AppLog.Debug("[AMIVOICE] Segmenter = " + _xc.GetSegmenterType() + ", SegmenterProperties = " + _xc.GetSegmenterProperties());
     }
 
@@ -71,7 +71,7 @@ internal sealed class JalbevioVoiceRecognizer : IDisposable, IXCWrapperListener
     public bool StartFeeding()
     {
         // Declares the fed data as 16-bit mono, so every Feed must be 16-bit mono PCM.
-        var ok = _xc.FeedDataResume(true, XCWrapper.AUDIO_FORMAT.Audio16Bit, 1);
+        var ok = _xc.FeedDataResume(true, XCWrapper.AUDIO_FORMAT.LSB, 1);
         if (!ok)
         {
             AppLog.Error("[AMIVOICE] FeedDataResume に失敗しました");
@@ -146,7 +146,7 @@ internal sealed class JalbevioVoiceRecognizer : IDisposable, IXCWrapperListener
 
     void IXCWrapperListener.EventNotified(JALBEVIO.XCWrapper.RESULT_STATE id, string message)
     {
-        if (id == JALBEVIO.XCWrapper.RESULT_STATE.ResultLicenseError)
+        if (id == JALBEVIO.XCWrapper.RESULT_STATE.LicenseError)
         {
             AppLog.Error($"[AMIVOICE] ライセンスエラー: {message}");
         }
