@@ -1,0 +1,1 @@
+Placeholder for the recognizer resource that the installed product lays here; the engine stand-in only checks that it exists.
