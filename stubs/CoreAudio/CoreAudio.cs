@@ -117,8 +117,9 @@ namespace NAudio.CoreAudioApi
             foreach (var flow in new[] { DataFlow.Capture, DataFlow.Render })
             {
                 var before = _seen[flow].Select(d => d.ID).ToList();
-                var now = Devices(flow).Select(d => d.ID).ToList();
-                _seen[flow] = Devices(flow);
+                var current = Devices(flow);
+                var now = current.Select(d => d.ID).ToList();
+                _seen[flow] = current;
                 foreach (var id in before.Except(now))
                 {
                     Notify(clients, c => c.OnDeviceStateChanged(id, DeviceState.NotPresent));
