@@ -58,7 +58,7 @@ namespace NAudio.CoreAudioApi
     {
         private readonly List<IMMNotificationClient> _clients = new();
         private Timer? _poll;
-        private Dictionary<DataFlow, List<MMDevice>> _seen = new();
+        private Dictionary<DataFlow, List<string>> _seen = new();
 
         private static List<MMDevice> Devices(DataFlow flow)
         {
@@ -71,6 +71,8 @@ namespace NAudio.CoreAudioApi
                 .Select(f => new MMDevice(folder + "/" + Path.GetFileNameWithoutExtension(f), f))
                 .ToList();
         }
+
+        private static List<string> Ids(DataFlow flow) => Devices(flow).Select(d => d.ID).ToList();
 
         public IEnumerable<MMDevice> EnumerateAudioEndPoints(DataFlow dataFlow, DeviceState dwStateMask)
             => (dwStateMask & DeviceState.Active) != 0 ? Devices(dataFlow) : new List<MMDevice>();
@@ -88,7 +90,7 @@ namespace NAudio.CoreAudioApi
                 _clients.Add(client);
                 if (_poll == null)
                 {
-                    _seen = new() { [DataFlow.Capture] = Devices(DataFlow.Capture), [DataFlow.Render] = Devices(DataFlow.Render) };
+                    _seen = new() { [DataFlow.Capture] = Ids(DataFlow.Capture), [DataFlow.Render] = Ids(DataFlow.Render) };
                     _poll = new Timer(Poll, null, 200, Timeout.Infinite);
                 }
             }
@@ -116,10 +118,9 @@ namespace NAudio.CoreAudioApi
             lock (_clients) clients = _clients.ToArray();
             foreach (var flow in new[] { DataFlow.Capture, DataFlow.Render })
             {
-                var before = _seen[flow].Select(d => d.ID).ToList();
-                var current = Devices(flow);
-                var now = current.Select(d => d.ID).ToList();
-                _seen[flow] = current;
+                var before = _seen[flow];
+                var now = Ids(flow);
+                _seen[flow] = now;
                 foreach (var id in before.Except(now))
                 {
                     Notify(clients, c => c.OnDeviceStateChanged(id, DeviceState.NotPresent));
