@@ -1453,20 +1453,7 @@ class Program : WrpListener
     /// <param name="pcm"></param>
     /// <returns></returns>
     private static double CalculateRMSVolume(byte[] pcm)
-    {
-        int sampleCount = pcm.Length / 2;
-        if (sampleCount == 0) return 0;
-
-        double sum = 0;
-        for (int i = 0; i < sampleCount; i++)
-        {
-            short s = BitConverter.ToInt16(pcm, i * 2);
-            // s*s is computed in int (at most 32768² ≈ 1.07e9, which fits) before it is added to a
-            // double. A full-scale block gives about 1.0.
-            sum += s * s;
-        }
-        return Math.Sqrt(sum / sampleCount) / 32767.0;
-    }
+        => AudioFormatHelper.CalcRmsVolume(pcm, pcm.Length);
 
     /// <summary>
     /// 入力フォーマットを16kHzのモノラル（1ch）のWaveProviderに変更する。
@@ -1507,20 +1494,8 @@ class Program : WrpListener
     /// </summary>
     private static byte[] ConvertFloat32ToInt16(byte[] input, int length)
     {
-        // Trailing bytes that don't make a whole float are dropped. A read of 8192 bytes gives
-        // 2048 samples and 4096 output bytes.
-        int samples = length / 4; // Float32 = 4バイト
-        byte[] buffer16 = new byte[samples * 2];
-        for (int i = 0; i < samples; i++)
-        {
-            float v = BitConverter.ToSingle(input, i * 4);
-            if (v > 1.0f) v = 1.0f;
-            if (v < -1.0f) v = -1.0f;
-            // The value is clipped to ±1 first, so the cast never overflows. -1.0 maps to -32767,
-            // not -32768.
-            short s16 = (short)(v * 32767f);
-            BitConverter.GetBytes(s16).CopyTo(buffer16, i * 2);
-        }
+        byte[] buffer16 = new byte[length / 4 * 2]; // Float32 = 4バイト
+        AudioFormatHelper.Float32ToInt16(input, length, buffer16);
         return buffer16;
     }
 

@@ -14,6 +14,7 @@ internal static class AudioFormatHelper
 
     /// <summary>
     /// Float32 を Int16 PCM に変換して dst へ書き込み、書き込んだバイト数を返す。範囲外の値はクリップする。
+    /// 4バイトに満たない末尾は捨てる。-1.0 は -32767 になる。
     /// </summary>
     public static int Float32ToInt16(byte[] src, int srcBytes, byte[] dst)
     {
@@ -38,6 +39,7 @@ internal static class AudioFormatHelper
         for (int i = 0; i < sampleCount; i++)
         {
             short s = BitConverter.ToInt16(pcm16, i * 2);
+            // s*s は int で計算しても収まる（最大 32768² ≈ 1.07e9）
             sum += s * s;
         }
         return Math.Sqrt(sum / sampleCount) / 32767.0;
