@@ -24,9 +24,9 @@ public class CloudProcessTests
     }
 
     [Fact]
-    public void Speech_GivesPartialsAndResult_SavesWav_StopReportsDuration()
+    public void Speech_GivesPartialsAndResult_SavesWav_StopFinalizesReportsDurationAndEnds()
     {
-        using var devices = new DeviceFolder().Copy("capture/Mic", ProgramProcess.SampleSpeech).Tone("render/Speakers", 0);
+        using var devices = new DeviceFolder().Copy("capture/Mic", ProgramProcess.SampleSpeech).Copy("render/Speakers", ProgramProcess.SampleSpeakerSpeech);
         using var cloud = ProgramProcess.Cloud(devices, Args(devices, save: "true"));
         cloud.Send("");
 
@@ -34,8 +34,12 @@ public class CloudProcessTests
         var result = cloud.WaitFor("result");
         Assert.Matches("[a-z]", result.GetProperty("data").GetString());
         Assert.True(result.GetProperty("volume").GetDouble() >= 0);
+        // stop comes while the speakers' utterance is going: it is still finalized, counted and the session closed
+        cloud.WaitFor("partial");
         cloud.Send("stop");
+        Assert.Matches("[a-z]", cloud.WaitFor("result").GetProperty("data").GetString());
         Assert.Matches("^[0-9]+$", cloud.WaitFor("duration").GetProperty("data").GetString());
+        cloud.WaitFor("info", "Amivoice終了");
         Assert.Equal(0, cloud.WaitExit());
         Assert.True(DeviceFolder.AssertWav(Path.Join(devices.Out, "p_audio.wav"), 3.0) > 1000);
     }
@@ -87,6 +91,15 @@ public class CloudProcessTests
             cloud.CloseInput();
             cloud.WaitFor("error", "profileWords");
             Assert.Equal(4, cloud.WaitExit());
+        }
+
+        using (var cloud = ProgramProcess.Cloud(devices, Args(devices)))
+        {
+            cloud.Send("");
+            cloud.WaitFor("debug", "defaultDevices");
+            cloud.CloseInput();
+            cloud.WaitFor("info", "Amivoice終了");
+            Assert.Equal(0, cloud.WaitExit());
         }
 
         using (var cloud = ProgramProcess.Cloud(devices, Args(devices, authorization: "")))

@@ -12,6 +12,7 @@ sealed class ProgramProcess : IDisposable
     static readonly string Root = Meta("RepoRoot");
     public static readonly string RunFolder = Path.Join(Root, "stubs", "jalbevio");
     public static readonly string SampleSpeech = Path.Join(Root, "stubs", "devices", "capture", "Microphone.wav");
+    public static readonly string SampleSpeakerSpeech = Path.Join(Root, "stubs", "devices", "render", "Speakers.wav");
 
     readonly Process _process;
     readonly List<JsonElement> _lines = new();

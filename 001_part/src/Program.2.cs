@@ -775,6 +775,8 @@ class Program : WrpListener
             // デバイス変更を受けたらエラー通知して終了する
             Action<Exception> onDeviceEvent = exception =>
             {
+                // 監視・コマンド・デバイス通知の各スレッドは自分の出力用変数を使う
+                Output output; string outputJson;
                 output = new Output
                 {
                     type = "error",
@@ -827,7 +829,7 @@ class Program : WrpListener
             // 実際に使われている既定デバイスをログ出し
             try
             {
-                var defCap = enumerator.GetDefaultAudioEndpoint(DataFlow.Capture, Role.Communications);
+                var defCap = enumerator.GetDefaultAudioEndpoint(DataFlow.Capture, Role.Console);
                 var defRnd = enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
                 DebugLog($"defaultDevices: capture='{defCap?.FriendlyName}', render='{defRnd?.FriendlyName}'");
             }
@@ -880,6 +882,7 @@ class Program : WrpListener
         // 音声データを常時監視してfeedDataするためのスレッド
         var bufferMonitorThread = new Thread(() =>
         {
+            Output output; string outputJson;
             try
             {
                 long loopTick = 0;
@@ -1037,6 +1040,7 @@ class Program : WrpListener
             // 音声取込停止コマンドを標準入力で受け付けるスレッド
             var commandThread = new Thread(() =>
             {
+                Output output; string outputJson;
                 try
                 {
                     while (true)
@@ -1045,17 +1049,15 @@ class Program : WrpListener
                         if (consoleReadLine == null)
                         {
                             DebugLog("stdin closed: command listener exit");
+                            cancellationTokenSource.Cancel();
                             break;
                         }
 
                         if (consoleReadLine.ToLower() == "stop")
                         {
-                            // A final usage report goes out before exit. Because of
-                            // Environment.Exit(0), the main thread never reaches feedDataPause,
-                            // disconnect or writer.Dispose, so the WAV file depends on the
-                            // per-block Flush.
-                            ReportUsage(null);
-                            usageReportTimer?.Dispose();
+                            // The main thread then pauses feeding, which finalizes the last
+                            // utterance, reports usage, disconnects, closes the WAV file and
+                            // exits with code 0.
                             cancellationTokenSource.Cancel();
 
                             output = new Output
@@ -1066,10 +1068,8 @@ class Program : WrpListener
                             outputJson = Serialize(output);
                             Console.WriteLine(outputJson);
 
-                            DebugLog("command: stop -> exit(0)");
-
-
-                            Environment.Exit(0);
+                            DebugLog("command: stop -> cancel");
+                            break;
                         }
                         else if (consoleReadLine.ToLower() == "pause")
                         {
@@ -1092,9 +1092,13 @@ class Program : WrpListener
                         }
                         else if (consoleReadLine.ToLower() == "resume")
                         {
-                            isPaused = false;
-                            micWaveIn.StartRecording();
-                            loopbackWaveIn.StartRecording();
+                            // 録音中のStartRecordingは例外になるので、一時停止中のときだけ再開する
+                            if (isPaused)
+                            {
+                                isPaused = false;
+                                micWaveIn.StartRecording();
+                                loopbackWaveIn.StartRecording();
+                            }
                             output = new Output
                             {
                                 type = "info",
@@ -1147,7 +1151,12 @@ class Program : WrpListener
             bufferMonitorThread.Join();
 
             // --- Amivoice終了処理 --- 音声認識終了
-            if (!wrp.feedDataPause())
+            bool feedPaused = wrp.feedDataPause();
+
+            // 最後の発話の確定結果まで含めて使用時間を報告する
+            ReportUsage(null);
+            usageReportTimer?.Dispose();
+            if (!feedPaused)
             {
                 output = new Output
                 {
