@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using NAudio.CoreAudioApi;
@@ -74,8 +75,8 @@ internal sealed class DualAudioRecorder : IDisposable
     public readonly WaveFormat FloatFormat = WaveFormat.CreateIeeeFloatWaveFormat(SampleRate, Channels);
     public readonly WaveFormat Pcm16Format = new(SampleRate, 16, Channels);
     /// <summary>
-    /// 6400 bytes is 200 ms of 16-bit mono at 16 kHz (32000 B/s). The same number is also compared
-    /// against raw capture buffers, whose byte rate depends on the device format.
+    /// 6400 bytes is 200 ms of 16-bit mono at 16 kHz (32000 B/s). Capture buffers are compared
+    /// against the same 200 ms in their own format's bytes (HasThreshold).
     /// </summary>
     public int ThresholdBytes { get; } = 6400;   // 200ms @16kHz
     private long _overflowDroppedBytes;
@@ -410,10 +411,16 @@ internal sealed class DualAudioRecorder : IDisposable
     }
 
     /// <summary>
-    /// Only the mic buffer gates reading, measured in native-format bytes. Loopback readiness is
-    /// not required.
+    /// Only the mic buffer gates reading. Loopback readiness is not required.
     /// </summary>
-    public bool CanRead() => _micBuf!.BufferedBytes >= ThresholdBytes;
+    public bool CanRead() => HasThreshold(_micBuf!);
+
+    /// <summary>
+    /// ThresholdBytes (200 ms) converted to the buffer's native byte rate. Example: 48 kHz stereo
+    /// float (384000 B/s) needs 76800 bytes.
+    /// </summary>
+    private bool HasThreshold(BufferedWaveProvider buf)
+        => buf.BufferedBytes >= (long)ThresholdBytes * buf.WaveFormat.AverageBytesPerSecond / Pcm16Format.AverageBytesPerSecond;
 
     public int ReadMixedPcm16Into(byte[] int16Buffer)
     {
@@ -437,8 +444,8 @@ internal sealed class DualAudioRecorder : IDisposable
     public string GetReadStatus()
     {
         if (!_useLoopback) return "Mic";
-        bool micReady = _micBuf!.BufferedBytes >= ThresholdBytes;
-        bool loopReady = _loopBuf != null && _loopBuf.BufferedBytes >= ThresholdBytes;
+        bool micReady = HasThreshold(_micBuf!);
+        bool loopReady = _loopBuf != null && HasThreshold(_loopBuf);
         if (micReady && loopReady) return "Mixed";
         if (micReady) return "MicReady";
         if (loopReady) return "LoopReady";
@@ -487,6 +494,8 @@ internal sealed class DualAudioRecorder : IDisposable
     }
 
     // 入れきれない分はBufferedWaveProviderに捨てられるので、破棄を警告して量を計上する
+    // マイクとループバックの両キャプチャスレッドから呼ばれるため、計上と警告の間引きは排他する
+    [MethodImpl(MethodImplOptions.Synchronized)]
     private void WarnIfOverflow(BufferedWaveProvider buf, int incomingBytes, string name)
     {
         // This predicts how much AddSamples will discard. Example: 1000 bytes buffered, 600

@@ -39,6 +39,8 @@ internal sealed class JalbevioVoiceRecognizer : IDisposable, IXCWrapperListener
 
         if (!_xc.LoadRecognizer(resourceFileName))
         {
+            // 呼び出し側は破棄できるオブジェクトを受け取らないので、ここで終了処理する
+            Dispose();
             throw new InvalidOperationException($"認識エンジンの読み込みに失敗しました: {resourceFileName}");
         }
 
@@ -47,6 +49,7 @@ internal sealed class JalbevioVoiceRecognizer : IDisposable, IXCWrapperListener
 
         if (!_xc.SetGrammars("-"))
         {
+            Dispose();
             throw new InvalidOperationException("ディクテーショングラマの設定に失敗しました");
         }
 
