@@ -78,16 +78,16 @@ namespace JALBEVIO
 		public byte[] Filter (byte[] sourceData, int sourceDataByteCount)
 		{
 			IntPtr dataPtr = Marshal.AllocCoTaskMem (Marshal.SizeOf (typeof (IntPtr)));
-			// The count slot is not initialised here, so a meaningful length relies on the native
-			// call always writing it.
+			// The slots are read only when the native call reports success; a failed call may leave
+			// them unwritten.
 			IntPtr dataByteCountPtr = Marshal.AllocCoTaskMem (Marshal.SizeOf (typeof (int)));
-			AudioFilterLibrary.jalbevioAudioFilterFilter (audioFilter_, sourceData, sourceDataByteCount, dataPtr, dataByteCountPtr);
+			bool filtered = AudioFilterLibrary.jalbevioAudioFilterFilter (audioFilter_, sourceData, sourceDataByteCount, dataPtr, dataByteCountPtr);
 			int[] dataByteCountArray = new int[1];
 			// The length is read first because the output pointer is only dereferenced when the
 			// length is positive.
 			Marshal.Copy (dataByteCountPtr, dataByteCountArray, 0, 1);
 			byte[] data = null;
-			if (dataByteCountArray[0] > 0)
+			if (filtered && dataByteCountArray[0] > 0)
 			{
 				data = new byte[dataByteCountArray[0]];
 				// The slot holds a pointer, so ReadIntPtr fetches the native buffer address before

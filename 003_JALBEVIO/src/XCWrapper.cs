@@ -337,12 +337,12 @@ namespace JALBEVIO
 			[return: MarshalAs(UnmanagedType.I1)]
 			public static extern bool jalbevioEnableGrammar(IntPtr recognizer, string grammarName, string ruleName, bool enabled);
 			/// <summary>
-			/// The string argument is the buffer the native side writes the names into, and the int
+			/// The StringBuilder is the buffer the native side writes the names into, and the int
 			/// argument is the buffer's size in characters, including the terminator.
 			/// </summary>
 			[DllImport("xcwrapper.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
 			[return: MarshalAs(UnmanagedType.I4)]
-			public static extern int jalbevioListGrammars(IntPtr recognizer, string grammarNamesBuffer, int grammarNamesBufferLength);
+			public static extern int jalbevioListGrammars(IntPtr recognizer, System.Text.StringBuilder grammarNamesBuffer, int grammarNamesBufferLength);
 			[DllImport("xcwrapper.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
 			[return: MarshalAs(UnmanagedType.I1)]
 			public static extern bool jalbevioHasActiveGrammars(IntPtr recognizer);
@@ -370,6 +370,7 @@ namespace JALBEVIO
 			[return: MarshalAs(UnmanagedType.I4)]
 			public static extern int jalbevioMergeProfileAdaptationData(IntPtr recognizer, int count, string profileIds);
 			[DllImport("xcwrapper.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
+			[return: MarshalAs(UnmanagedType.I1)]
 			public static extern bool jalbevioClearProfileAdaptationData(IntPtr recognizer);
 			[DllImport("xcwrapper.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
 			[return: MarshalAs(UnmanagedType.I1)]
@@ -1449,19 +1450,19 @@ namespace JALBEVIO
 			// exactly that size. For example, a count of 300 leads to a second call with 301
 			// characters.
 			int bytes = 256;
-			string buff = new string('\0', bytes + 1);
-			// The string is passed as the native output buffer, and the length argument includes
-			// the terminator slot.
+			System.Text.StringBuilder buff = new System.Text.StringBuilder(bytes + 1);
+			// The StringBuilder is passed as the native output buffer, and the length argument
+			// includes the terminator slot.
 			int count = XCWrapperLibrary.jalbevioListGrammars(this.recognizer_, buff, bytes + 1);
 			if (count > bytes)
 			{
 				bytes = count;
-				buff = new string('\0', bytes + 1);
+				buff = new System.Text.StringBuilder(bytes + 1);
 				count = XCWrapperLibrary.jalbevioListGrammars(this.recognizer_, buff, bytes + 1);
 			}
-			// Only the text up to the first NUL is returned, because the buffer was pre-filled
-			// with NUL characters. An empty list therefore gives an empty string.
-			return buff.Substring(0, buff.IndexOf('\0'));
+			// The marshaller copies the text back up to the first NUL, so an empty list gives an
+			// empty string.
+			return buff.ToString();
 		}
 
 		/// <summary>
