@@ -22,14 +22,14 @@ sealed class ProgramProcess : IDisposable
         => typeof(ProgramProcess).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == key).Value!;
 
     public static ProgramProcess Cloud(DeviceFolder devices, params string[] args)
-        => new("001_part", "CloudRecognizer", devices.Path, Path.GetTempPath(), args);
+        => new("CloudRecognizer", devices.Path, Path.GetTempPath(), args);
 
     public static ProgramProcess Sdk(DeviceFolder devices, params string[] args) => SdkIn(RunFolder, devices, args);
 
     public static ProgramProcess SdkIn(string workDir, DeviceFolder devices, params string[] args)
-        => new("002_part", "JalbevioVoiceSdk", devices.Path, workDir, args);
+        => new("JalbevioVoiceSdk", devices.Path, workDir, args);
 
-    ProgramProcess(string part, string name, string devices, string workDir, string[] args)
+    ProgramProcess(string name, string devices, string workDir, string[] args)
     {
         var info = new ProcessStartInfo("dotnet")
         {
@@ -38,7 +38,7 @@ sealed class ProgramProcess : IDisposable
             RedirectStandardError = true,
             WorkingDirectory = workDir,
         };
-        info.ArgumentList.Add(Path.Join(Root, part, "bin", Meta("Configuration"), "net10.0", name + ".dll"));
+        info.ArgumentList.Add(Path.Join(Root, name, "bin", Meta("Configuration"), "net10.0", name + ".dll"));
         foreach (var arg in args) info.ArgumentList.Add(arg);
         info.Environment["AUDIO_DEVICES_DIR"] = devices;
         info.Environment["LD_LIBRARY_PATH"] = Path.Join(RunFolder, "lib");
