@@ -70,8 +70,7 @@ class Program : WrpListener
     /// <returns>JSON文字列</returns>
     private static string Serialize(Output output)
     {
-        var json = System.Text.Json.JsonSerializer.Serialize(output, jsonSerializerOptions);
-        return json;
+        return System.Text.Json.JsonSerializer.Serialize(output, jsonSerializerOptions);
     }
 
     private static int _zeroVolStreak = 0; // 音量がゼロ扱いだった連続回数
@@ -1225,7 +1224,7 @@ class Program : WrpListener
                         };
 
                         // 録音失敗時にイベントハンドラを設定する
-                        ((NAudio.Wave.WaveInEvent)micWaveIn).RecordingStopped += (s, e) =>
+                        micWaveIn.RecordingStopped += (s, e) =>
                         {
                             if (e.Exception != null)
                             {
@@ -1290,7 +1289,7 @@ class Program : WrpListener
 
 
                         // ① 録音失敗時にイベントハンドラを設定する
-                        ((NAudio.CoreAudioApi.WasapiCapture)micWaveIn).RecordingStopped += (s, e) =>
+                        micWaveIn.RecordingStopped += (s, e) =>
                         {
                             if (e.Exception != null)
                             {
@@ -1347,7 +1346,7 @@ class Program : WrpListener
 
 
                     // ② 録音失敗時のイベントハンドラを設定する
-                    ((WasapiLoopbackCapture)loopbackWaveIn).RecordingStopped += (s, e) =>
+                    loopbackWaveIn.RecordingStopped += (s, e) =>
                     {
                         if (e.Exception != null)
                         {
@@ -1532,7 +1531,7 @@ private static void ReportUsage(object? state)
     }
 }
 
-#region "evetns"
+#region "events"
 
     /// <summary>
     /// Amivoiceの発話開始のイベント
@@ -1567,7 +1566,7 @@ private static void ReportUsage(object? state)
     /// <param name="result"></param>
     public void resultUpdated(string result) 
     {
-        var text = text_(result);
+        var text = ExtractText(result);
         if (text != null)
         {
             Output output = new Output
@@ -1633,7 +1632,7 @@ private static void ReportUsage(object? state)
             DebugLog("wrp.finalized: JSON parse error: " + ex.Message);
         }
 
-        var text = text_(result);
+        var text = ExtractText(result);
         if (text != null)
         {
             Output output = new Output
@@ -1677,27 +1676,27 @@ private static void ReportUsage(object? state)
     /// </summary>
     /// <param name="result"></param>
     /// <returns></returns>
-    private string? text_(string result) {
+    private string? ExtractText(string result) {
         // 最後の "text":"<CONTENT>" を見つける
-        int textEndPosition = result.LastIndexOf(",\"text\":\"");
-        if (textEndPosition == -1) return null;
+        int textPosition = result.LastIndexOf(",\"text\":\"");
+        if (textPosition == -1) return null;
         
         // 開始引用符（"）の直後までスキップ
-        textEndPosition += 9;
+        textPosition += 9;
         
         // 終了引用符（"）が来たら止める。
         int contentLen = result.Length;
         StringBuilder contentBuff = new StringBuilder();
         // 0 doubles as end of input. An actual NUL character in the content also ends the scan.
-        for (int chContent = (textEndPosition < contentLen) ? result[textEndPosition++] : 0   /* dummy for fors */;
+        for (int chContent = (textPosition < contentLen) ? result[textPosition++] : 0   /* dummy for fors */;
              chContent != 0; // 0 is EOF
-             chContent = (textEndPosition < contentLen) ? result[textEndPosition++] : 0)
+             chContent = (textPosition < contentLen) ? result[textPosition++] : 0)
         {
             // 終了引用符は認識完了を意味する
             if (chContent == '\"') break;    
             
             if (chContent =='\\') { // エスケープシーケンスはエスケープした文字１つを読み取る
-                /* \ */ chContent = (textEndPosition < contentLen) ? result[textEndPosition++] : 0;
+                /* \ */ chContent = (textPosition < contentLen) ? result[textPosition++] : 0;
                 // A backslash at the very end of the input makes the whole text null.
                 if (chContent == 0) return null;
 
@@ -1717,10 +1716,10 @@ private static void ReportUsage(object? state)
                         {
                             // \uHHHH で UTF-16 のコード単位を表す仕様。
                         // 4桁の16進数コードで持ち込まれる
-                        int chHEX1 = (textEndPosition < contentLen) ? result[textEndPosition++] : 0;
-                        int chHEX2 = (textEndPosition < contentLen) ? result[textEndPosition++] : 0;
-                        int chHEX3 = (textEndPosition < contentLen) ? result[textEndPosition++] : 0;
-                        int chHEX4 = (textEndPosition < contentLen) ? result[textEndPosition++] : 0;
+                        int chHEX1 = (textPosition < contentLen) ? result[textPosition++] : 0;
+                        int chHEX2 = (textPosition < contentLen) ? result[textPosition++] : 0;
+                        int chHEX3 = (textPosition < contentLen) ? result[textPosition++] : 0;
+                        int chHEX4 = (textPosition < contentLen) ? result[textPosition++] : 0;
                         
                         // char to hex
                         if ('0' <= chHEX1 && chHEX1 <= '9') chHEX1 -= '0';
