@@ -14,10 +14,10 @@ internal static class AppLog
         Encoder = JavaScriptEncoder.Create(UnicodeRanges.All)
     };
 
-    public static string S(object value) => JsonSerializer.Serialize(value, Options);
+    public static string Serialize(object value) => JsonSerializer.Serialize(value, Options);
 
     private static void Write(string type, string? data, double? volume = null)
-        => Console.WriteLine(S(new Output { type = type, data = data!, volume = volume }));
+        => Console.WriteLine(Serialize(new Output { type = type, data = data!, volume = volume }));
 
     public static void Debug(string message) => Write("debug", message);
     public static void Info(string message) => Write("info", message);

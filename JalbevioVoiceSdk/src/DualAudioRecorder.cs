@@ -431,8 +431,7 @@ internal sealed class DualAudioRecorder : IDisposable
         int got = _mixer.Read(floatTmp, 0, need);
         if (got <= 0) return 0;
 
-        int r = AudioFormatHelper.Float32ToInt16(floatTmp, got, int16Buffer);
-        return r;
+        return AudioFormatHelper.Float32ToInt16(floatTmp, got, int16Buffer);
     }
 
     public (int micBuf, int loopBuf) BufferedBytes()

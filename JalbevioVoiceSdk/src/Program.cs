@@ -30,8 +30,8 @@ class Program
     // ---------------------------------------------------------------
     const int ExitOk                 = 0;
     /// <summary>
-    /// Also returned when --list-devices cannot enumerate devices, and by the literal 1 used for
-    /// missing engine or license files and a failed StartRecording.
+    /// Also returned when --list-devices cannot enumerate devices, when the engine file is missing
+    /// and when StartRecording fails; a missing license file exits with the same value, 1.
     /// </summary>
     const int ExitArgsError          = 1;
     /// <summary>
@@ -141,8 +141,7 @@ class Program
             if (!File.Exists(ResourceFileName))
             {
                 AppLog.Error("JalbevioVoice SDK 認識エンジンファイルが見つかりません: " + ResourceFileName);
-                // Exits with the literal 1, the same value as ExitArgsError.
-                Environment.Exit(1);
+                Environment.Exit(ExitArgsError);
                 return;
             }
 
@@ -170,7 +169,7 @@ class Program
             else
             {
                 var standby = new StandbyMessage { type = "ready_standby", data = "Waiting for JSON start command via stdin" };
-                AppLog.Debug(AppLog.S(standby));
+                AppLog.Debug(AppLog.Serialize(standby));
             }
 
             // -------------------------------- 監視スレッドを開始
@@ -674,7 +673,7 @@ class Program
                         AppLog.Error("StartRecording に失敗: " + startEx.Message);
                         // Any start failure ends the process, which the parent sees as exit code
                         // 1.
-                        Environment.Exit(1);
+                        Environment.Exit(ExitArgsError);
                     }
                 }
             }
@@ -944,7 +943,7 @@ class Program
             AppLog.Error("デバイス一覧取得失敗: " + ex.Message);
             // Listing failure exits with 1; on success the method returns and Main returns
             // normally.
-            Environment.Exit(ExitArgsError);;
+            Environment.Exit(ExitArgsError);
         }
     }
 
