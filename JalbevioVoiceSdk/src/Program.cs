@@ -192,7 +192,7 @@ class Program
                     var statsWatch = Stopwatch.StartNew();   // 滞留遅延(backlog)の10秒間隔集計
                     // Restarted on every chunk read, so it measures the time since audio last
                     // arrived.
-                    var loopWatch = Stopwatch.StartNew();    // データ無し判定の3秒間隔集計（データ受信時にリセット）
+                    var noAudioWatch = Stopwatch.StartNew(); // データ無し判定の3秒間隔集計（データ受信時にリセット）
                     var flushWatch = Stopwatch.StartNew();   // WAVの1秒間隔フラッシュ
                     int yieldCounter = 0;
 
@@ -241,7 +241,7 @@ class Program
                             if (stateCounters.ContainsKey(status)) stateCounters[status]++;
 
                             // データ受信時刻を更新（NO-AUDIO判定用）
-                            loopWatch.Restart();
+                            noAudioWatch.Restart();
 
                             // ボリューム計算（UI用）
                             currentVolume = AudioFormatHelper.CalcRmsVolume(buffer, bytesRead);
@@ -310,10 +310,10 @@ class Program
                         {
                             // The four buckets hold all chunks counted in the last 10 s; at 20 ms
                             // per chunk, real time is 500.
-                            int totalWaits = stateCounters["Mixed"] + stateCounters["MicReady"] + stateCounters["LoopReady"] + stateCounters["Waiting"];
-                            if (totalWaits > 0)
+                            int totalChunks = stateCounters["Mixed"] + stateCounters["MicReady"] + stateCounters["LoopReady"] + stateCounters["Waiting"];
+                            if (totalChunks > 0)
                             {
-                                AppLog.Debug($"[STATS] バッファ状態統計（10秒間）: Mixed={stateCounters["Mixed"]}, MicReady={stateCounters["MicReady"]}, LoopReady={stateCounters["LoopReady"]}, Waiting={stateCounters["Waiting"]}, Total={totalWaits}");
+                                AppLog.Debug($"[STATS] バッファ状態統計（10秒間）: Mixed={stateCounters["Mixed"]}, MicReady={stateCounters["MicReady"]}, LoopReady={stateCounters["LoopReady"]}, Waiting={stateCounters["Waiting"]}, Total={totalChunks}");
                                 stateCounters["Mixed"] = stateCounters["MicReady"] = stateCounters["LoopReady"] = stateCounters["Waiting"] = 0;
                             }
 
@@ -323,7 +323,7 @@ class Program
                                 {
                                     double feedAvg = feedCount > 0 ? (double)feedTotalMs / feedCount : 0;
                                     AppLog.Info($"[BACKLOG] 滞留: マイク={mixer.MicBufferedSeconds():F1}秒, SDK内部={engine?.BufferedSeconds() ?? 0:F1}秒, " +
-                                         $"処理チャンク数(10秒間)={totalWaits}(500で実時間), FeedData平均={feedAvg:F1}ms");
+                                         $"処理チャンク数(10秒間)={totalChunks}(500で実時間), FeedData平均={feedAvg:F1}ms");
                                 }
                             }
 
@@ -335,7 +335,7 @@ class Program
                         }
 
                         // 3秒以上データが無い場合にNO-AUDIO診断を出す
-                        if (loopWatch.ElapsedMilliseconds > 3000)
+                        if (noAudioWatch.ElapsedMilliseconds > 3000)
                         {
                             lock (recordLock)
                             {
@@ -350,7 +350,7 @@ class Program
 
                             // Restarted after the report so the no-audio message repeats at most
                             // every 3 s while input stays silent.
-                            loopWatch.Restart();
+                            noAudioWatch.Restart();
                         }
 
                         if (++yieldCounter >= YieldEveryChunks)
